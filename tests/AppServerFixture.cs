@@ -39,7 +39,6 @@ namespace KNmPlPerBD.Tests
             info.RedirectStandardOutput = true;
             listening = false;
             process = Process.Start(info);
-            Process started = process;
             process.OutputDataReceived += (sender, e) =>
             {
                 lock (output)
@@ -54,7 +53,7 @@ namespace KNmPlPerBD.Tests
             process.BeginOutputReadLine();
             lock (output)
             {
-                while (!listening && !started.HasExited)
+                while (!listening && !process.HasExited)
                     Monitor.Wait(output, 1000);
                 if (!listening)
                     throw new InvalidOperationException("the stand-in server did not start");
