@@ -45,9 +45,9 @@ namespace KNmPlPerBD
         #endregion Constructor
         #region metodos Proxy
         /// <summary>
-        /// Rebuilds the channel and repeats the login. It throws only when ProgramLogin returns 1.
-        /// Any other return, including the 0 that ProgramLogin gives on a communication error, lets
-        /// the caller retry on the new channel.
+        /// Rebuilds the channel and repeats the login. It throws only when ProgramLogin returns 1,
+        /// as it does on a communication error. Any other return lets the caller retry on the new
+        /// channel.
         /// </summary>
         private void InicializaServer()
         {
@@ -68,15 +68,17 @@ namespace KNmPlPerBD
             g_valueA = valueA;
             g_valueB = valueB;
             ServiceWrapper<KNmPlPerBD.ServiceReference.IKNmPlPerWCF> servicio = new ServiceWrapper<KNmPlPerBD.ServiceReference.IKNmPlPerWCF>(valueA, valueB);
-            // A new proxy replaces the old one without closing it. The contract requires a
+            // A new proxy replaces the old one, which is aborted. The contract requires a
             // session, so server session state does not carry over to the new channel.
+            if ((com != null))
+                ((IClientChannel)com).Abort();
             com = (KNmPlPerBD.ServiceReference.IKNmPlPerWCF)servicio.Channel;
         }
 
         /// <summary>
-        /// A communication error or timeout triggers one reconnect and one retry. An exception
-        /// thrown by the retry is not caught here. A null result is returned as DBNull because COM
-        /// callers expect a Variant rather than a null reference.
+        /// A communication error or timeout triggers one reconnect, but the Delta is not sent again,
+        /// because the server may have applied it before the connection failed. A null result is
+        /// returned as DBNull because COM callers expect a Variant rather than a null reference.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -92,25 +94,15 @@ namespace KNmPlPerBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
-                // The retry sends the same Delta, so the server may apply it twice if the first
-                // attempt reached the server before the connection failed.
-                var Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Result == null)
-                    return DBNull.Value;
-                else
-                    return Result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                var Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Result == null)
-                    return DBNull.Value;
-                else
-                    return Result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -340,17 +332,17 @@ namespace KNmPlPerBD
             }
             catch (CommunicationException ex)
             {
-                // Communication failures and timeouts return 0 with the error text and do not
-                // throw. InicializaServer treats this result as a success.
+                // Communication failures and timeouts return 1 with the error text and do not
+                // throw. InicializaServer treats this result as a failure.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -524,8 +516,8 @@ namespace KNmPlPerBD
         }
 
         /// <summary>
-        /// Reconnects once on a communication error or timeout and retries. An exception from the
-        /// retry is not caught.
+        /// Reconnects once on a communication error or timeout, but does not run the statement
+        /// again, because the server may have run it before the connection failed.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -537,15 +529,15 @@ namespace KNmPlPerBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
-                return ExecutarSQL(pDataIN, out pDataOUT, out pStError);
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                return ExecutarSQL(pDataIN, out pDataOUT, out pStError);
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -554,8 +546,7 @@ namespace KNmPlPerBD
         }
 
         /// <summary>
-        /// Holds the single call so that EjecutarSQL can make it twice, once normally and once
-        /// after a reconnect.
+        /// Holds the single call that EjecutarSQL makes.
         /// </summary>
         private int ExecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -567,8 +558,8 @@ namespace KNmPlPerBD
         }
 
         /// <summary>
-        /// A faulted channel must be aborted, because Close on a faulted channel throws. Only the
-        /// current proxy is shut down here; proxies replaced by reconnects are not.
+        /// A faulted channel must be aborted, because Close on a faulted channel throws; so is a
+        /// channel whose Close fails. Proxies replaced by reconnects were aborted then.
         /// </summary>
         public void Dispose()
         {
@@ -581,7 +572,18 @@ namespace KNmPlPerBD
                 }
                 else
                 {
-                    channel.Close();
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        channel.Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        channel.Abort();
+                    }
                 }
             }
         }

@@ -134,10 +134,14 @@ namespace KNmPlPerBD.Tests
             object dataOut;
             string error;
             int count;
+            // An update or a statement is not sent again, as the server may have applied it; the
+            // reconnect still logs in again, so the next call works.
+            Assert.Throws<COMException>(() => applyUpdates.AS_ApplyUpdates("nuevo", new object[] { 1 }, 0, out count, ref ownerData));
             Assert.Equal(DBNull.Value, applyUpdates.AS_ApplyUpdates("nuevo", new object[] { 1 }, 0, out count, ref ownerData));
             getRecords.AS_GetRecords("nuevo", -1, out count, 0, "", ref param, ref ownerData);
             Assert.Equal(0, count);
             Assert.Equal(new object[] { "d" }, (object[])dataRequest.AS_DataRequest("nuevo", new object[] { "d" }));
+            Assert.Throws<COMException>(() => ejecutarSQL.EjecutarSQL(new object[] { "q" }, out dataOut, out error));
             Assert.Equal(1, ejecutarSQL.EjecutarSQL(new object[] { "q" }, out dataOut, out error));
             param = "";
             Assert.Throws<COMException>(() => execute.AS_Execute("nuevo", "c", ref param, ref ownerData));
