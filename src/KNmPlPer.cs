@@ -67,12 +67,12 @@ namespace KNmPlPerBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            ServiceWrapper<KNmPlPerBD.ServiceReference.IKNmPlPerWCF> servicio = new ServiceWrapper<KNmPlPerBD.ServiceReference.IKNmPlPerWCF>(valueA, valueB);
+            ServiceWrapper<IKNmPlPerWCF> servicio = new ServiceWrapper<IKNmPlPerWCF>(valueA, valueB);
             // A new proxy replaces the old one, which is aborted. The contract requires a
             // session, so server session state does not carry over to the new channel.
-            if ((com != null))
+            if (com != null)
                 ((IClientChannel)com).Abort();
-            com = (KNmPlPerBD.ServiceReference.IKNmPlPerWCF)servicio.Channel;
+            com = servicio.Channel;
         }
 
         /// <summary>
@@ -563,7 +563,7 @@ namespace KNmPlPerBD
         /// </summary>
         public void Dispose()
         {
-            if ((com != null))
+            if (com != null)
             {
                 IClientChannel channel = (IClientChannel)com;
                 if (channel.State == CommunicationState.Faulted)
