@@ -188,8 +188,7 @@ namespace KNmPlPerBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var Result = com.AS_DataRequest(ProviderName, lData);
-                return Result;
+                return com.AS_DataRequest(ProviderName, lData);
             }
             catch (TimeoutException ex)
             {
@@ -241,8 +240,7 @@ namespace KNmPlPerBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var Result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return Result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -267,8 +265,7 @@ namespace KNmPlPerBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var Result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return Result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -470,8 +467,7 @@ namespace KNmPlPerBD
             try
             {
                 object[] arr = (object[])pDataIN;
-                int ret = com.GenerarRMT(arr);
-                return ret;
+                return com.GenerarRMT(arr);
             }
             catch (FaultException ex)
             {
