@@ -122,7 +122,7 @@ namespace KNmPlPerBD
             object[] lParams;
             // Anything that is not already object[] is wrapped in a one-element array because the
             // contract parameter is object[]. For example, a single string "x" becomes { "x" }.
-            if (Params is object[] & !(Params is DBNull))
+            if (Params is object[])
                 lParams = (object[])Params;
             else
             {
