@@ -172,8 +172,6 @@ namespace KNmPlPerBD
                 lData = (object[])Data;
             else
             {
-                // Keeps the original note: an empty array with one element is sent so the service
-                // receives an object[].
                 lData = new object[1];    //xq si no me los pasa, no entiende lData como un object[]
                 lData[0] = "";
             }
