@@ -147,7 +147,7 @@ namespace KNmPlPerBD.Tests
             Assert.Throws<COMException>(() => execute.AS_Execute("nuevo", "c", ref param, ref ownerData));
             COMException lost = Assert.Throws<COMException>(() => generic.Generic(new object[] { "a" }, out dataOut));
             Assert.Contains("El tiempo de inactividad ha sido superado", lost.Message);
-            foreach (KNmPlPer client in new[] { getRecords, applyUpdates, dataRequest, ejecutarSQL })
+            foreach (KNmPlPer client in new[] { getRecords, applyUpdates, dataRequest, ejecutarSQL, execute, generic })
                 client.Dispose();
         }
     }
